@@ -100,7 +100,7 @@ public class SERVER_settingsScript : NetworkBehaviour
     }
 
     /// <summary>
-    /// Prints the current synced values, but sv_maxClientLatency is not printed.
+    /// Prints the current synced values.
     /// </summary>
     [ContextMenu("Print Server Variables")]
     public void printSVs()
@@ -110,6 +110,7 @@ public class SERVER_settingsScript : NetworkBehaviour
         print(sv_gravityMult.Value);
         print(sv_groundDrag.Value);
         print(sv_aerialDrag.Value);
+        print(sv_maxClientLatency.Value);
         print(sv_groundedLayers.Value);
         print(sv_safeAccuracy.Value);
     }
