@@ -25,8 +25,6 @@ public class EXAMPLE_Scene {
 
         SERVER_MapScript map = new GameObject("Map").AddComponent<SERVER_MapScript>();
         map.respawns_FFA = new List<Transform> { Child(map.gameObject, "FFA1", new Vector3(-5, 0, 5)).transform, Child(map.gameObject, "FFA2", new Vector3(5, 0, 5)).transform };
-        map.respawns_BLUE = new List<Transform>();
-        map.respawns_RED = new List<Transform>();
         GameObject ground = Child(map.gameObject, "Ground", new Vector3(0, -0.5f, 0));
         ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
 
@@ -40,12 +38,6 @@ public class EXAMPLE_Scene {
         hitMarker.AddComponent<CLIENT_HitMarkerScript>().hitMarker = hitMarkerImage;
 
         settings = new GameObject("Settings").AddComponent<SERVER_settingsScript>();
-        settings.defaultMoveSpeed = 7;
-        settings.defaultJumpForce = 5;
-        settings.defaultGravityMult = 2;
-        settings.defaultGroundDrag = 5;
-        settings.defaultAerialDrag = 1;
-        settings.defaultGroundedLayers = 1;
 
         manager = new GameObject("GameManager").AddComponent<SERVER_GameManagementScript>();
         manager.lobbycam = lobbyCamera;
@@ -126,8 +118,7 @@ public class EXAMPLE_Scene {
         GameObject go = Entity<SERVER_EntityScript>("player").gameObject;
         PLAYER_PlayerScript player = go.AddComponent<PLAYER_PlayerScript>();
         GameObject view = Child(go, "Camera", new Vector3(0, 0.75f, 0));
-        view.AddComponent<Camera>();
-        view.SetActive(false);
+        view.AddComponent<Camera>().enabled = false;
         player._camera = view.transform;
         Child(go, "SFX_AudioSource", Vector3.zero).AddComponent<AudioSource>();
         player.damageOverlay = Child(go, "DamageOverlay", Vector3.zero).AddComponent<Image>();

@@ -9,7 +9,7 @@ public class PLAYER_PlayerScript : NetworkBehaviour {
     public SERVER_EntityScript escr;
     public readonly SyncVar<string> Name = new SyncVar<string>();
 
-    // view camera: a child that is off in the lobby
+    // view camera: a child whose Camera is off in the lobby
     public Transform _camera;
     // pitch (x) and yaw (y) in degrees
     public Vector2 rotation;
@@ -122,13 +122,13 @@ public class PLAYER_PlayerScript : NetworkBehaviour {
 
     public void C_startGame() {
         if (IsOwner) {
-            _camera.gameObject.SetActive(true);
+            _camera.GetComponent<Camera>().enabled = true;
         }
     }
 
     public void stopGame() {
         if (IsOwner) {
-            _camera.gameObject.SetActive(false);
+            _camera.GetComponent<Camera>().enabled = false;
         }
     }
 }
