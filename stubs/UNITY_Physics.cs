@@ -84,12 +84,6 @@ public class BoxCollider : Collider {
 
     internal Vector3[] Axes => new[] { transform.rotation * new Vector3(1, 0, 0), transform.rotation * Vector3.up, transform.rotation * Vector3.forward };
 
-    internal float Extent(Vector3 axis) {
-        Vector3 half = HalfSize;
-        Vector3[] axes = Axes;
-        return Enumerable.Range(0, 3).Sum(i => Mathf.Abs(Vector3.Dot(axes[i] * half[i], axis)));
-    }
-
     internal override Vector3 ClosestPoint(Vector3 point, bool onSurface = false) {
         Vector3 local = Quaternion.Inverse(transform.rotation) * (point - Center), half = HalfSize;
         int nearestFace = 0;
@@ -159,10 +153,16 @@ public static class Physics {
             return Overlap(b, a);
         // Two boxes: separated when some axis of either box, or a cross of two, parts them.
         BoxCollider p = (BoxCollider)a, q = (BoxCollider)b;
-        Vector3 between = q.Center - p.Center;
-        return p.Axes.Concat(q.Axes).Concat(p.Axes.SelectMany(u => q.Axes.Select(v => Vector3.Cross(u, v))))
+        Vector3[] pAxes = p.Axes, qAxes = q.Axes;
+        Vector3 pHalf = p.HalfSize, qHalf = q.HalfSize, between = q.Center - p.Center;
+        return pAxes.Concat(qAxes).Concat(pAxes.SelectMany(u => qAxes.Select(v => Vector3.Cross(u, v))))
             .Where(axis => axis.magnitude > 1e-4f)
-            .All(axis => Mathf.Abs(Vector3.Dot(between, axis)) <= p.Extent(axis) + q.Extent(axis));
+            .All(axis => Mathf.Abs(Vector3.Dot(between, axis)) <= Extent(pAxes, pHalf, axis) + Extent(qAxes, qHalf, axis));
+    }
+
+    // How far a box reaches along the axis from its center.
+    private static float Extent(Vector3[] axes, Vector3 half, Vector3 axis) {
+        return Enumerable.Range(0, 3).Sum(i => Mathf.Abs(Vector3.Dot(axes[i] * half[i], axis)));
     }
 
     // After each step's FixedUpdates: trigger enter and exit, and collision enter then stay
