@@ -83,7 +83,7 @@ public class SERVER_EntityScript : NetworkBehaviour {
                 if (killCredit != null) {
                     SERVER_GameManagementScript.Instance.S_addKill(killCredit.pls);
                 }
-                SetHealth(100);
+                SetHealth(maxHealth);
                 S_combatTimer = 0;
                 pls.S_teleportQueue = SERVER_MapScript.Instance.respawns_FFA[UnityEngine.Random.Range(0, SERVER_MapScript.Instance.respawns_FFA.Count)].position + new Vector3(0, 1, 0);
                 pls.S_isTeleporting = true;

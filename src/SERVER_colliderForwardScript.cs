@@ -28,6 +28,8 @@ public class SERVER_colliderForwardScript : NetworkBehaviour {
 
     // Public methods
     public bool hasHits() {
+        // a collider destroyed or switched off inside the trigger sends no exit
+        hits.RemoveAll(hit => hit == null || !hit.enabled || !hit.gameObject.activeInHierarchy);
         return (hits.Count > 0);
     }
 }

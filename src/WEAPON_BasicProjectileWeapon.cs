@@ -84,8 +84,9 @@ public class WEAPON_BasicProjectileWeapon : SERVER_WeaponScript
         //start firing sequence on all peers, from the weapon
         PROJ_BasicProjectile newProjectile = Instantiate(projectilePrefab, tracerPos.position, transform.rotation);
 
-        // Remote peers aim with the weapon transform's rotation.
-        newProjectile.PreStart(transform.rotation * Vector3.forward * projectileMuzzleVelocity);
+        // Remote peers aim with the player's full rotation too.
+        newProjectile.PreStart((Quaternion.Euler(source.GetTotalRotation()) * Vector3.forward).normalized
+            * projectileMuzzleVelocity);
 
         //sound effect on all clients
         SFX_MainAudioSource.PlayOneShot(SFX_FireClip, SFX_FireVolume);

@@ -37,6 +37,7 @@ public class Rigidbody : Component {
 }
 
 public abstract class Collider : Component {
+    public bool enabled = true;
     public bool isTrigger;
     public Vector3 center;
 
@@ -131,7 +132,7 @@ public static class Physics {
     internal static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
     private static List<Collider> Colliders() {
-        return Engine.Live().SelectMany(go => go.components.OfType<Collider>()).ToList();
+        return Engine.Live().SelectMany(go => go.components.OfType<Collider>()).Where(c => c.enabled).ToList();
     }
 
     public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) {
@@ -165,7 +166,8 @@ public static class Physics {
         return Enumerable.Range(0, 3).Sum(i => Mathf.Abs(Vector3.Dot(axes[i] * half[i], axis)));
     }
 
-    // After each step's FixedUpdates: trigger enter and exit, and collision enter then stay
+    // After each step's FixedUpdates: trigger enter and exit (none for a collider that is gone or
+    // switched off), and collision enter then stay
     // where two solid colliders touch and one of them has a Rigidbody.
     internal static void Simulate() {
         List<Collider> colliders = Colliders();
@@ -185,7 +187,7 @@ public static class Physics {
             }
         }
         foreach ((Collider a, Collider b) in touching)
-            if (!now.Contains((a, b)) && (a.isTrigger || b.isTrigger))
+            if (!now.Contains((a, b)) && (a.isTrigger || b.isTrigger) && colliders.Contains(a) && colliders.Contains(b))
                 Send(a, b, "OnTriggerExit", a, b);
         touching = now;
     }

@@ -204,12 +204,15 @@ public class TEST_Jobs {
 
     [Fact]
     public void RemoteGrenadeIsAdvancedByTheTimeSinceItsShotCappedByTheSetting() {
+        // A launcher held turned on the player still fires along the player's aim.
+        Remote.weapon1.pivotRotOnPlayer = new Vector3(0, 30, 0);
         Frames(30);
         uint now = scene.network.TimeManager.Tick;
         Remote.S_UseWeapon(new Vector2(), 1, new PreciseTick(now - 10), false, false, false);
         Remote.S_UseWeapon(new Vector2(), 1, new PreciseTick(now - 10), true, false, false);
         PROJ_BasicProjectile grenade = All<PROJ_BasicProjectile>().Single();
         Assert.Equal(0.2f, grenade.missingTimeSeconds, 3);
+        Near(new Vector3(0, 0, 20), grenade.currentVelocity);
         Vector3 start = grenade.transform.position;
         scene.Frame("");
         Assert.Equal(2 * 20 * Time.fixedDeltaTime, Vector3.Distance(start, grenade.transform.position), 2);
