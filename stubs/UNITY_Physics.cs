@@ -195,7 +195,7 @@ public static class Physics {
     // Each object's scripts get the argument that tells of the other.
     private static void Send(Collider a, Collider b, string message, object forB, object forA) {
         foreach ((Collider to, object arg) in new[] { (a, forA), (b, forB) })
-            if (to.gameObject.Live)
+            if (to.gameObject.activeInHierarchy)
                 foreach (MonoBehaviour script in to.gameObject.components.OfType<MonoBehaviour>().ToList())
                     Engine.Call(script, message, arg);
     }
