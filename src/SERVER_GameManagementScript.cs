@@ -115,8 +115,8 @@ public class SERVER_GameManagementScript : NetworkBehaviour {
 
     public void StartGame() {
         SetGameState(GameState.PLAY);
-        foreach (var prefab in N_Players) {
-            prefab.S_startGame();
+        foreach (var player in N_Players) {
+            player.S_startGame();
         }
         startGameRpc();
         if(Camera.main != null) {
@@ -126,8 +126,8 @@ public class SERVER_GameManagementScript : NetworkBehaviour {
     }
     [ObserversRpc]
     public void startGameRpc() {
-        foreach (var prefab in N_Players) {
-            prefab.C_startGame();
+        foreach (var player in N_Players) {
+            player.C_startGame();
         }
         if (Camera.main != null) {
             lobbycam = Camera.main;
