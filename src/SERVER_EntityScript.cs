@@ -143,7 +143,7 @@ public class SERVER_EntityScript : NetworkBehaviour {
         }
     }
 
-    public void sendDamage(float prev, float next, bool idk) {
-        pls.TakeDamage((prev - next) / (float)maxHealth);
+    public void sendDamage(float prev, float next, bool asServer) {
+        pls.TakeDamage((prev - next) / maxHealth);
     }
 }
