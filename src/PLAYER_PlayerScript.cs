@@ -116,7 +116,7 @@ public class PLAYER_PlayerScript : NetworkBehaviour {
 
     public void S_startGame() {
         escr.SetHealth(escr.maxHealth);
-        S_teleportQueue = SERVER_MapScript.Instance.respawns_FFA[Random.Range(0, SERVER_MapScript.Instance.respawns_FFA.Count)].position + new Vector3(0, 1, 0);
+        S_teleportQueue = SERVER_MapScript.Instance.respawns_FFA[Random.Range(0, SERVER_MapScript.Instance.respawns_FFA.Count)].position + Vector3.up;
         S_isTeleporting = true;
     }
 

@@ -85,7 +85,7 @@ public class SERVER_EntityScript : NetworkBehaviour {
                 }
                 SetHealth(maxHealth);
                 S_combatTimer = 0;
-                pls.S_teleportQueue = SERVER_MapScript.Instance.respawns_FFA[UnityEngine.Random.Range(0, SERVER_MapScript.Instance.respawns_FFA.Count)].position + new Vector3(0, 1, 0);
+                pls.S_teleportQueue = SERVER_MapScript.Instance.respawns_FFA[UnityEngine.Random.Range(0, SERVER_MapScript.Instance.respawns_FFA.Count)].position + Vector3.up;
                 pls.S_isTeleporting = true;
                 setIFrames(50);
                 killCredit = null;
