@@ -10,15 +10,15 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each job as the example joins it: the scene, the host and a second client, then frames.
+/// The game as the example joins it: the scene, the host and a second client, then frames.
 /// </summary>
-public class TEST_Jobs {
+public class TEST_Game {
     private readonly EXAMPLE_Scene scene = new EXAMPLE_Scene();
     private PLAYER_PlayerScript Host => scene.manager.N_Players[0];
     private PLAYER_PlayerScript Remote => scene.manager.N_Players[1];
     private SERVER_TargetDummyScript Dummy => All<SERVER_TargetDummyScript>()[0];
 
-    public TEST_Jobs() {
+    public TEST_Game() {
         scene.StartHost();
     }
 
